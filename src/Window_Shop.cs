@@ -300,8 +300,9 @@ namespace ColonistEvolution
             {
                 if (canAfford)
                 {
-                    // The item is handed over only if the spend succeeds.
-                    if (mapComp.TryConsumeEP(item.cost))
+                    // The entry is marked bought and the item handed over only if the spend
+                    // succeeds.
+                    if (shop.PurchaseItem(index, mapComp.storedEP) && mapComp.TryConsumeEP(item.cost))
                     {
                         shop.GiveItemToPawn(selectedPawn, item);
                         

@@ -107,7 +107,7 @@ namespace Verse
         {
             if (contentPacks.Count > 0) return;
             PlayDataLoader.settingsFolder = Path.GetFullPath(settingsFolder);
-            var core = new ModContentPack(Path.Combine(Path.GetDirectoryName(typeof(Def).Assembly.Location), "Core"));
+            var core = new ModContentPack(Path.Combine(Path.GetDirectoryName(new Uri(typeof(Def).Assembly.CodeBase).LocalPath), "Core"));
             var mod = new ModContentPack(modFolder);
             contentPacks.Add(core);
             contentPacks.Add(mod);
@@ -138,7 +138,7 @@ namespace Verse
         {
             try
             {
-                return Assembly.Load(AssemblyName.GetAssemblyName(file));
+                return Assembly.Load(AssemblyName.GetAssemblyName(file).FullName);
             }
             catch (FileNotFoundException)
             {

@@ -66,7 +66,7 @@ namespace ColonistEvolution.Example
                     break;
                 case "gizmo":
                     ((Command)gizmos[int.Parse(w[1])]).ProcessInput();
-                    Console.WriteLine(Find.WindowStack.Top == null ? "No window open" : "Window open: " + Find.WindowStack.Top.GetType().Name);
+                    PrintTopWindow();
                     break;
                 case "window":
                     PrintFrame();
@@ -81,7 +81,7 @@ namespace ColonistEvolution.Example
                     break;
                 case "close":
                     if (Find.WindowStack.Top != null) Find.WindowStack.Top.Close();
-                    Console.WriteLine(Find.WindowStack.Top == null ? "No window open" : "Window open: " + Find.WindowStack.Top.GetType().Name);
+                    PrintTopWindow();
                     break;
                 case "settings":
                     Find.WindowStack.Add(new Dialog_ModSettings(PlayDataLoader.mods.Single()));
@@ -135,12 +135,15 @@ namespace ColonistEvolution.Example
                 Console.WriteLine($"  ability {a.def.defName}");
         }
 
+        private static void PrintTopWindow() =>
+            Console.WriteLine(Find.WindowStack.Top == null ? "No window open" : "Window open: " + Find.WindowStack.Top.GetType().Name);
+
         private static void PrintFrame()
         {
             Window top = Find.WindowStack.Top;
             if (top == null)
             {
-                Console.WriteLine("No window open");
+                PrintTopWindow();
                 return;
             }
             List<string> lines = Find.WindowStack.DrawTop();
@@ -148,7 +151,7 @@ namespace ColonistEvolution.Example
             foreach (string line in lines)
                 Console.WriteLine(line);
             if (Find.WindowStack.Top != top)
-                Console.WriteLine(Find.WindowStack.Top == null ? "No window open" : "Window open: " + Find.WindowStack.Top.GetType().Name);
+                PrintTopWindow();
         }
     }
 }

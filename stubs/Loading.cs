@@ -23,20 +23,9 @@ namespace Verse
     public class ModContentPack
     {
         public readonly string RootDir;
-        public readonly string PackageId;
         public readonly List<Assembly> assemblies = new List<Assembly>();
 
-        public ModContentPack(string rootDir)
-        {
-            RootDir = Path.GetFullPath(rootDir);
-            string about = Path.Combine(RootDir, "About", "About.xml");
-            if (File.Exists(about))
-            {
-                var doc = new XmlDocument();
-                doc.Load(about);
-                PackageId = doc.DocumentElement["packageId"]?.InnerText;
-            }
-        }
+        public ModContentPack(string rootDir) { RootDir = Path.GetFullPath(rootDir); }
 
         public string FolderName => Path.GetFileName(RootDir.TrimEnd(Path.DirectorySeparatorChar));
     }

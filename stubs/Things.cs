@@ -172,14 +172,11 @@ namespace Verse
 
     public struct DamageInfo
     {
-        public DamageDef Def { get; }
-        public float Amount { get; }
         public Thing Instigator { get; }
 
+        /// <summary>Only the instigator is kept: nothing the mod runs reads the damage itself.</summary>
         public DamageInfo(DamageDef def, float amount, float armorPenetration = 0f, float angle = -1f, Thing instigator = null)
         {
-            Def = def;
-            Amount = amount;
             Instigator = instigator;
         }
     }

@@ -48,6 +48,12 @@ public class JobDriver_Sacrifice : JobDriver
             }
             sacrificeEffecter?.EffectTick(new TargetInfo(Victim), new TargetInfo(Altar));
         };
+        // Released whenever the wait ends, also when the job is interrupted or fails.
+        sacrificeToil.AddFinishAction(delegate
+        {
+            sacrificeEffecter?.Cleanup();
+            sacrificeEffecter = null;
+        });
         yield return sacrificeToil;
 
         Toil completeToil = new Toil();

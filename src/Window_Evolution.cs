@@ -221,9 +221,9 @@ namespace ColonistEvolution
         }
         
         /// <summary>
-        /// Lays out one row of 100 px buttons, one per living free colonist on the altar's map, and
-        /// stops at the first button that would cross the right edge. For example, a 520 px row
-        /// fits buttons at x 0, 105, 210, 315 and 420, and a sixth colonist gets no button.
+        /// Lays out one row of buttons, one per living free colonist on the altar's map, 100 px wide
+        /// while they fit. For example, a 520 px row fits five at x 0, 105, 210, 315 and 420, and
+        /// six colonists get 82 px buttons 87 px apart.
         /// </summary>
         private void DrawPawnSelector(Rect rect)
         {
@@ -242,7 +242,9 @@ namespace ColonistEvolution
                 return;
             }
             
-            float buttonWidth = 100f;
+            // Buttons narrow below 100 px when the row would not hold every colonist, so each one
+            // gets a button; whole pixels keep the last button inside the right edge.
+            float buttonWidth = Mathf.Min(100f, Mathf.Floor((rect.width + 5f) / colonists.Count) - 5f);
             float buttonSpacing = 5f;
             
             float currentX = rect.x;
@@ -275,30 +277,19 @@ namespace ColonistEvolution
         }
         
         /// <summary>
-        /// Rewrites the offset list of the CE_EvolutionBuff def's first stage from this pawn's
-        /// levels, then removes any existing instance from the pawn and adds a fresh one at
-        /// severity 1. The offsets are stored on the def itself, not on the hediff instance.
+        /// Builds a stage of offsets from this pawn's levels, then removes any existing
+        /// CE_EvolutionBuff from the pawn and adds a fresh one at severity 1 that holds the stage.
+        /// The offsets are stored on the hediff instance, not on the shared def.
         /// </summary>
         private void UpdateHediff(Pawn pawn, EvolutionData data)
         {
             var hediffDef = DefDatabase<HediffDef>.GetNamed("CE_EvolutionBuff", true);
-            // Only stage 0 is written; if the def has no stages there is nowhere to put offsets,
-            // so the pawn is left unchanged.
+            // A def without stages is not set up for the buff, so the pawn is left unchanged.
             if (hediffDef == null || hediffDef.stages == null || hediffDef.stages.Count == 0)
                 return;
             
-            var stage = hediffDef.stages[0];
-            
-            // Clearing first makes the list reflect only the current levels; without it, each call
-            // would append to the offsets left by earlier calls.
-            if (stage.statOffsets == null)
-            {
-                stage.statOffsets = new List<StatModifier>();
-            }
-            else
-            {
-                stage.statOffsets.Clear();
-            }
+            // A new stage for this pawn's hediff alone, so one pawn's levels never reach another's buff.
+            var stage = new HediffStage { statOffsets = new List<StatModifier>() };
             
             foreach (var kvp in data.statLevels)
             {
@@ -342,6 +333,7 @@ namespace ColonistEvolution
             
             var newHediff = HediffMaker.MakeHediff(hediffDef, pawn);
             newHediff.Severity = 1f;
+            ((Hediff_EvolutionBuff)newHediff).stage = stage;
             pawn.health.AddHediff(newHediff);
         }
         

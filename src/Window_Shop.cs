@@ -136,9 +136,10 @@ namespace ColonistEvolution
                     return;
                 }
                 
-                // Scroll content height assumes five tiles per row; for example, 12 items give
-                // ceil(2.4) = 3 rows of 104 px, or 312 px.
-                float contentHeight = Mathf.Ceil(shop.shopItems.Count / 5f) * (IconSize + 40f);
+                // Scroll content height counts the grid's rows, with DrawShopItems' column count for
+                // the view width below; for example, 12 items in 7 columns give 2 rows of 104 px.
+                float columns = Mathf.Floor((inRect.width - 36f + IconSpacing) / (IconSize + IconSpacing));
+                float contentHeight = Mathf.Ceil(shop.shopItems.Count / columns) * (IconSize + 40f);
                 
                 // The scroll area takes the remaining window height less a 10 px margin; the view
                 // is 16 px narrower to leave room for the scrollbar.
@@ -173,7 +174,9 @@ namespace ColonistEvolution
                 return;
             }
             
-            float buttonWidth = 100f;
+            // Buttons narrow below 100 px when the row would not hold every colonist, so each one
+            // gets a button; whole pixels keep the last button inside the right edge.
+            float buttonWidth = Mathf.Min(100f, Mathf.Floor((rect.width + 5f) / colonists.Count) - 5f);
             float buttonSpacing = 5f;
             
             float currentX = rect.x;

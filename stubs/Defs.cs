@@ -60,6 +60,7 @@ namespace Verse
 
     public class HediffDef : Def
     {
+        public Type hediffClass = typeof(Hediff);
         public List<HediffStage> stages;
     }
 

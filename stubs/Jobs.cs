@@ -2,6 +2,7 @@
  * Stand-in for the game's jobs (RimWorld's Verse.AI), written for ColonistEvolution: a pawn runs a
  * job's toils in order, each toil's init action once and tick action every tick, a delay toil for
  * its number of ticks, and any fail condition that stops holding ends the job; then the pawn idles.
+ * A toil's finish actions run when it is left, by the next toil or by the job's end.
  */
 using System;
 using System.Collections.Generic;
@@ -43,9 +44,11 @@ namespace Verse.AI
         public ToilCompleteMode defaultCompleteMode = ToilCompleteMode.Instant;
         public int defaultDuration;
         public readonly List<Func<JobCondition>> endConditions = new List<Func<JobCondition>>();
+        public readonly List<Action> finishActions = new List<Action>();
 
         public Pawn GetActor() => actor;
         public void AddEndCondition(Func<JobCondition> newEndCondition) => endConditions.Add(newEndCondition);
+        public void AddFinishAction(Action newAct) => finishActions.Add(newAct);
     }
 
     public static class Toils_General
@@ -107,6 +110,7 @@ namespace Verse.AI
         {
             while (!Ended)
             {
+                FinishCurToil();
                 if (++curToilIndex >= toils.Count)
                 {
                     pawn.jobs.EndCurrentJob(JobCondition.Succeeded);
@@ -128,6 +132,12 @@ namespace Verse.AI
             CurToil.tickAction?.Invoke();
             if (!Ended && --ticksLeftThisToil <= 0)
                 ReadyForNextToil();
+        }
+
+        internal void FinishCurToil()
+        {
+            if (curToilIndex >= 0 && curToilIndex < toils.Count)
+                CurToil.finishActions.ForEach(action => action());
         }
 
         private bool CheckEndConditions()
@@ -168,8 +178,10 @@ namespace Verse.AI
 
         public void EndCurrentJob(JobCondition condition)
         {
-            curJob = null;
+            JobDriver driver = curDriver;
             curDriver = null;
+            driver?.FinishCurToil();
+            curJob = null;
         }
 
         public void JobTrackerTick() => curDriver?.DriverTick();

@@ -155,19 +155,30 @@ namespace Verse
         public Hediff GetFirstHediffOfDef(HediffDef def) => hediffs.FirstOrDefault(h => h.def == def);
     }
 
-    public class Hediff
+    public class Hediff : IExposable
     {
         public HediffDef def;
         public Pawn pawn;
         public float Severity { get; set; }
 
         /// <summary>The last stage whose minimum severity the hediff has reached.</summary>
-        public HediffStage CurStage => def.stages?.LastOrDefault(s => s.minSeverity <= Severity) ?? def.stages?.FirstOrDefault();
+        public virtual HediffStage CurStage => def.stages?.LastOrDefault(s => s.minSeverity <= Severity) ?? def.stages?.FirstOrDefault();
+
+        public virtual void ExposeData() { }
     }
+
+    public class HediffWithComps : Hediff { }
 
     public static class HediffMaker
     {
-        public static Hediff MakeHediff(HediffDef def, Pawn pawn) => new Hediff { def = def, pawn = pawn };
+        /// <summary>Makes the def's hediff class.</summary>
+        public static Hediff MakeHediff(HediffDef def, Pawn pawn)
+        {
+            var hediff = (Hediff)Activator.CreateInstance(def.hediffClass);
+            hediff.def = def;
+            hediff.pawn = pawn;
+            return hediff;
+        }
     }
 
     public struct DamageInfo

@@ -38,6 +38,7 @@ namespace UnityEngine
     {
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int Max(int a, int b) => Math.Max(a, b);
+        public static float Min(float a, float b) => Math.Min(a, b);
         public static float Ceil(float f) => (float)Math.Ceiling(f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Clamp(float value, float min, float max) => Math.Min(Math.Max(value, min), max);

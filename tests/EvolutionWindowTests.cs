@@ -3,6 +3,7 @@
  * buff that carries the levels.
  */
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Verse;
 using Xunit;
@@ -32,9 +33,11 @@ namespace ColonistEvolution.Tests
         [Fact]
         public void EvolutionWindow_SpendsPointsOnAColonistsStats()
         {
+            foreach (string name in new[] { "Cat", "Dan", "Eve", "Fay" })
+                TestGame.Spawn("colonist", name);
             List<string> frame = Find.WindowStack.DrawTop();
             Assert.Contains(frame, l => l.StartsWith("Button \"Ann\""));
-            Assert.Contains(frame, l => l.StartsWith("Button \"Bea\""));
+            Assert.Contains(frame, l => l.StartsWith("Button \"Fay\""));
 
             frame = TestGame.Click(50f, 110f);
             Assert.Contains("Label \"移动速度\" [0,188,140,28]", frame);
@@ -54,6 +57,18 @@ namespace ColonistEvolution.Tests
             TestGame.Click(150f, 110f);
             frame = Find.WindowStack.DrawTop();
             Assert.Contains(frame, l => l.StartsWith("Label \"0\" [140,426,"));
+            TestGame.Points.storedEP = 1;
+            Upgrade(426f);
+            Assert.Equal("MentalBreakThreshold -0.05", Offsets(bea));
+            Assert.Equal("MoveSpeed 0.10 MentalBreakThreshold -0.05", Offsets(ann));
+
+            Hediff saved = ann.health.hediffSet.hediffs.Single();
+            string path = Path.GetTempFileName();
+            Scribe.SaveToFile(path, "hediff", saved.ExposeData);
+            ann.health.RemoveHediff(saved);
+            ann.health.AddHediff(HediffMaker.MakeHediff(saved.def, ann));
+            Scribe.LoadFromFile(path, ann.health.hediffSet.hediffs.Single().ExposeData);
+            Assert.Equal("MoveSpeed 0.10 MentalBreakThreshold -0.05", Offsets(ann));
         }
 
         [Fact]

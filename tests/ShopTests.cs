@@ -32,12 +32,16 @@ namespace ColonistEvolution.Tests
             TestGame.Tick(1);
             Assert.Equal(new[] { "灵能商店已刷新！" }, Messages.liveMessages);
             TestGame.Points.storedEP = 100;
-            OpenForAnn();
+            foreach (string name in new[] { "Bea", "Cat", "Dan", "Eve" })
+                TestGame.Spawn("colonist", name);
+            Pawn fay = TestGame.Spawn("colonist", "Fay");
+            TestGame.Press("灵能商店");
+            TestGame.Click(500f, 110f);
             ShopItem item = Shop.shopItems[0];
 
             TestGame.Click(30f, 340f);
             Assert.Equal(100 - item.cost, TestGame.Points.storedEP);
-            Assert.Equal(new[] { item.abilityDef }, ann.abilities.abilities.Select(a => a.def));
+            Assert.Equal(new[] { item.abilityDef }, fay.abilities.abilities.Select(a => a.def));
             Assert.True(item.purchased);
             TestGame.Click(30f, 340f);
             Assert.Equal(100 - item.cost, TestGame.Points.storedEP);

@@ -52,7 +52,6 @@ public class JobDriver_Sacrifice : JobDriver
         sacrificeToil.AddFinishAction(delegate
         {
             sacrificeEffecter?.Cleanup();
-            sacrificeEffecter = null;
         });
         yield return sacrificeToil;
 
@@ -74,7 +73,6 @@ public class JobDriver_Sacrifice : JobDriver
                 // not awarded twice.
                 Victim.Kill(new DamageInfo(DamageDefOf.ExecutionCut, 99999f));
             }
-            sacrificeEffecter?.Cleanup();
         };
         yield return completeToil;
     }

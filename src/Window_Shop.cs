@@ -174,10 +174,10 @@ namespace ColonistEvolution
                 return;
             }
             
+            float buttonSpacing = 5f;
             // Buttons narrow below 100 px when the row would not hold every colonist, so each one
             // gets a button; whole pixels keep the last button inside the right edge.
-            float buttonWidth = Mathf.Min(100f, Mathf.Floor((rect.width + 5f) / colonists.Count) - 5f);
-            float buttonSpacing = 5f;
+            float buttonWidth = Mathf.Min(100f, Mathf.Floor((rect.width + buttonSpacing) / colonists.Count) - buttonSpacing);
             
             float currentX = rect.x;
             

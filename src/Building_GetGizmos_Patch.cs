@@ -77,18 +77,17 @@ public static class Building_GetGizmos_Patch
 
             if (!pawn.IsColonist && !pawn.IsPrisoner && !pawn.IsSlave) continue;
 
-            Pawn localPawn = pawn;
-            string label = localPawn.LabelShort;
-            if (localPawn.IsColonist)
+            string label = pawn.LabelShort;
+            if (pawn.IsColonist)
                 label += " (殖民者)";
-            else if (localPawn.IsPrisoner)
+            else if (pawn.IsPrisoner)
                 label += " (囚犯)";
-            else if (localPawn.IsSlave)
+            else if (pawn.IsSlave)
                 label += " (奴隶)";
 
             options.Add(new FloatMenuOption(label, delegate
             {
-                StartSacrifice(altar, localPawn);
+                StartSacrifice(altar, pawn);
             }));
         }
 

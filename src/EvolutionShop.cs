@@ -133,7 +133,6 @@ public class EvolutionShop : GameComponent
                 if (ability.PsyfocusCost > 0f || ability.EntropyGain > 0f)
                 {
                     psycasts.Add(ability);
-                    continue;
                 }
             }
         }

@@ -84,7 +84,7 @@ public class ShopItem : IExposable
             switch (itemType)
             {
                 case ShopItemType.Ability:
-                    return abilityDef?.description?.ToString() ?? "";
+                    return abilityDef?.description ?? "";
                 case ShopItemType.PsylinkNeuroformer:
                     return "创建启灵神经连接，允许使用灵能能力。";
                 case ShopItemType.PsylinkUpgrade:

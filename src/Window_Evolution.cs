@@ -143,7 +143,6 @@ namespace ColonistEvolution
                         // The price shown and charged is that of the next level; for example, a
                         // stat at level 2 costs GetEPCostForLevel(3) to raise.
                         int upgradeCost = EvolutionMod.GetEPCostForLevel(level + 1);
-                        EvolutionMod.GetEPRefundForLevel(level);
                         
                         var rowRect = new Rect(0f, rowY, viewRect.width, RowHeight);
                         // rowY modulo 64 is 0 for rows 0, 2 and 4 (rowY 0, 64, 128) and 32 for the

@@ -44,7 +44,7 @@ public class EvolutionShop : GameComponent
         if (settings == null) return;
 
         // A game day is 60000 ticks, so refreshDays 3 restocks every 180000 ticks.
-        int refreshInterval = settings.refreshDays * 60000; // 1天 = 60000 ticks
+        int refreshInterval = settings.refreshDays * GenDate.TicksPerDay; // 1天 = 60000 ticks
 
         if (lastRefreshTick < 0 || Find.TickManager.TicksGame - lastRefreshTick >= refreshInterval)
         {

@@ -15,7 +15,7 @@ namespace ColonistEvolution;
 
 public class JobDriver_Sacrifice : JobDriver
 {
-    private const int SacrificeDuration = 300;
+    private const int SacrificeDuration = EvolutionMod.SacrificeDurationTicks;
 
     private Effecter sacrificeEffecter;
 

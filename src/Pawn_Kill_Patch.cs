@@ -49,7 +49,7 @@ public static class Pawn_Kill_Patch
     private static int CalculateEP(Pawn victim)
     {
         EvolutionSettings settings = EvolutionModSettings.settings;
-        if (settings == null) return 1;
+        if (settings == null) return EvolutionMod.EPPerKill;
 
         switch (settings.calculationMode)
         {
@@ -67,7 +67,7 @@ public static class Pawn_Kill_Patch
 
             case EPcalculationMode.PerEnemy:
             default:
-                return 1;
+                return EvolutionMod.EPPerKill;
         }
     }
 

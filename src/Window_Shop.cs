@@ -117,7 +117,7 @@ namespace ColonistEvolution
                         
                         DrawShopItemIconWithLabels(iconRect, labelRect, costRect, item, -1, mapComp, shop);
                         
-                        x += IconSize + 10f;
+                        x += IconSize + IconSpacing;
                     }
                     
                     // Moves past the psylink block: 104 px of tile plus extra space, for a 109 px

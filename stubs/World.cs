@@ -1,7 +1,7 @@
 /*
  * Stand-in for the game's running game (RimWorld), written for ColonistEvolution: Game, World and
- * Map with components made by reflection as the game makes them, the tick loop, factions, random
- * numbers, and saving and loading a game's components and tick count.
+ * Map with components made by reflection as the game makes them, the tick loop and day length,
+ * factions, random numbers, and saving and loading a game's components and tick count.
  */
 using System;
 using System.Collections.Generic;
@@ -174,6 +174,11 @@ namespace RimWorld
         public bool hostile;
 
         public bool HostileTo(Faction other) => other != null && other != this && (hostile || other.hostile);
+    }
+
+    public static class GenDate
+    {
+        public const int TicksPerDay = 60000;
     }
 }
 

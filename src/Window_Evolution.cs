@@ -88,8 +88,8 @@ namespace ColonistEvolution
             Widgets.Label(new Rect(0f, curY, inRect.width, 25f), "选择殖民者:");
             curY += 25f;
             
-            var dropdownRect = new Rect(0f, curY, inRect.width, 30f);
-            DrawPawnSelector(dropdownRect);
+            var selectorRect = new Rect(0f, curY, inRect.width, 30f);
+            DrawPawnSelector(selectorRect);
             curY += 35f;
             
             // A pawn who died after being selected falls through to the prompt in the else branch.
@@ -156,7 +156,7 @@ namespace ColonistEvolution
                         
                         // Falls back to the internal stat name when StatLabels has no display
                         // label for it.
-                        string label = EvolutionMod.StatLabels.TryGetValue(statName, out var cn) ? cn : statName;
+                        string label = EvolutionMod.StatLabels.TryGetValue(statName, out var statLabel) ? statLabel : statName;
                         Widgets.Label(new Rect(x, rowY, LabelWidth, RowHeight), label);
                         x += LabelWidth;
                         

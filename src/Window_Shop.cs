@@ -88,8 +88,8 @@ namespace ColonistEvolution
             Widgets.Label(new Rect(0f, curY, inRect.width, 25f), "选择殖民者:");
             curY += 25f;
             
-            var dropdownRect = new Rect(0f, curY, inRect.width, 30f);
-            DrawPawnSelector(dropdownRect);
+            var selectorRect = new Rect(0f, curY, inRect.width, 30f);
+            DrawPawnSelector(selectorRect);
             curY += 35f;
             
             if (selectedPawn != null && !selectedPawn.Dead)
@@ -239,7 +239,7 @@ namespace ColonistEvolution
         {
             // A tile is buyable only when it is unbought, affordable and a pawn is selected; this
             // one flag drives the shading, the cost colour and the click handling.
-            bool canAfford = !item.purchased && mapComp.storedEP >= item.cost && selectedPawn != null;
+            bool canBuy = !item.purchased && mapComp.storedEP >= item.cost && selectedPawn != null;
             
             // Bought tiles get a darker, more opaque overlay than tiles that are merely
             // unaffordable, so the two states look different.
@@ -247,7 +247,7 @@ namespace ColonistEvolution
             {
                 Widgets.DrawRectFast(rect, new Color(0.3f, 0.3f, 0.3f, 0.5f));
             }
-            else if (!canAfford)
+            else if (!canBuy)
             {
                 Widgets.DrawRectFast(rect, new Color(0.2f, 0.2f, 0.2f, 0.3f));
             }
@@ -279,7 +279,7 @@ namespace ColonistEvolution
             
             var costRect = new Rect(rect.x, labelRect.yMax, rect.width, 18f);
             Text.Font = GameFont.Tiny;
-            if (canAfford)
+            if (canBuy)
             {
                 GUI.color = Color.green;
             }
@@ -301,7 +301,7 @@ namespace ColonistEvolution
             // ButtonInvisible makes the icon area clickable without drawing a button over it.
             if (Widgets.ButtonInvisible(rect))
             {
-                if (canAfford)
+                if (canBuy)
                 {
                     // The entry is marked bought and the item handed over only if the spend
                     // succeeds.
@@ -339,13 +339,13 @@ namespace ColonistEvolution
         /// </summary>
         private void DrawShopItemIconWithLabels(Rect iconRect, Rect labelRect, Rect costRect, ShopItem item, int index, EvolutionMapComponent mapComp, EvolutionShop shop)
         {
-            bool canAfford = !item.purchased && mapComp.storedEP >= item.cost && selectedPawn != null;
+            bool canBuy = !item.purchased && mapComp.storedEP >= item.cost && selectedPawn != null;
             
             if (item.purchased)
             {
                 Widgets.DrawRectFast(iconRect, new Color(0.3f, 0.3f, 0.3f, 0.5f));
             }
-            else if (!canAfford)
+            else if (!canBuy)
             {
                 Widgets.DrawRectFast(iconRect, new Color(0.2f, 0.2f, 0.2f, 0.3f));
             }
@@ -369,7 +369,7 @@ namespace ColonistEvolution
             Text.Font = GameFont.Small;
             
             Text.Font = GameFont.Tiny;
-            if (canAfford)
+            if (canBuy)
             {
                 GUI.color = Color.green;
             }
@@ -391,7 +391,7 @@ namespace ColonistEvolution
             
             if (Widgets.ButtonInvisible(combinedRect))
             {
-                if (canAfford)
+                if (canBuy)
                 {
                     if (mapComp.TryConsumeEP(item.cost))
                     {

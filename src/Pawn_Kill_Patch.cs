@@ -61,7 +61,6 @@ public static class Pawn_Kill_Patch
 
             // A combat power of 120 at 10% gives 12, again with a floor of 1.
             case EPcalculationMode.ByRaidPoints:
-                // 使用公开的 CombatPowerTotal 或直接计算
                 int raidEP = Mathf.RoundToInt(GetRaidPointsForPawn(victim) * (settings.raidPointsPercentage / 100f));
                 return Mathf.Max(1, raidEP);
 
@@ -84,7 +83,6 @@ public static class Pawn_Kill_Patch
         if (pawn == null) return 0f;
 
         // 使用 PawnKindDef 的基础攻击力作为袭击点数的近似值
-        // 这是公开可访问的属性
         float points = pawn.kindDef.combatPower;
         // Falls back to a hundredth of market value when the kind has no combat power, so a pawn
         // worth 900 counts as 9.
